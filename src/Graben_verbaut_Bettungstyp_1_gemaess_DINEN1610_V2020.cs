@@ -123,9 +123,10 @@ namespace Subassembly
                 //Return compiling errors if have
                 if (cr.Errors.HasErrors)
                 {
-                    // The message holds only the collection's type name, not the individual
-                    // compiler errors.
-                    throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                    string message = "Failed to compile assembly from source!";
+                    foreach (CompilerError error in cr.Errors)
+                        message += Environment.NewLine + error.ToString();
+                    throw new ApplicationException(message);
                 }
             }
         }

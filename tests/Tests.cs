@@ -71,6 +71,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ABrokenNewerTemplateFailsWithTheCompilerErrors()
+        {
+            RunHost(out _);
+            WriteTemplate(File.ReadAllText(Template).Replace("public void Draw()", "public void Draw("), 1);
+            Assert.NotEqual(0, RunHost(out string output));
+            Assert.Contains("Failed to compile assembly from source!", output);
+            Assert.Contains("error CS", output);
+            Assert.False(File.Exists(ProxyDll));
+        }
+
+        [Fact]
         public void WithoutTemplateOrProxyTheLoadFailsNamingTheTemplate()
         {
             File.Delete(Template);
