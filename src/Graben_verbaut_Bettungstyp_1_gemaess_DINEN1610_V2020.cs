@@ -74,14 +74,23 @@ namespace Subassembly
 
                 string[] referencedAssemblies = { refAssm1, refAssm2, refAssm3};
                 // Deletes the old library before compiling, so a failed compile leaves no library
-                // behind and the next load starts a fresh build.
-                if (File.Exists(proxyDllPath))
-                    File.Delete(proxyDllPath);
-                CompileCodes(proxyCodes, referencedAssemblies, proxyDllPath);
+                // behind and the next load starts a fresh build. A library that another host process
+                // has loaded is locked and can't be deleted: it is kept, and a later process rebuilds it.
+                try
+                {
+                    if (File.Exists(proxyDllPath))
+                        File.Delete(proxyDllPath);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    needBuildProxyDll = false;
+                }
+                if (needBuildProxyDll)
+                    CompileCodes(proxyCodes, referencedAssemblies, proxyDllPath);
             }
             
             // Runs even when the build is skipped or fails to produce a file; if loading fails,
-            // the method fields stay null and the public methods throw NullReferenceException.
+            // the error escapes the static constructor with its cause.
             InitializeMethods(proxyDllPath);
         }
         
@@ -102,8 +111,9 @@ namespace Subassembly
                 _subassemblyProxy = Activator.CreateInstance(theType);
                 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load the proxy library " + dllFile, ex);
             }
         }
         
