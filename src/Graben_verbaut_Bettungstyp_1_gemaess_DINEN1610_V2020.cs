@@ -125,10 +125,10 @@ namespace Subassembly
             // without compiling.
             objCompilerParameters.GenerateExecutable = false;
             
-            using (CSharpCodeProvider objCSharpCodePrivoder = new CSharpCodeProvider())
+            using (CSharpCodeProvider objCSharpCodeProvider = new CSharpCodeProvider())
             {   
                 //Compile sources
-                CompilerResults cr = objCSharpCodePrivoder.CompileAssemblyFromSource(objCompilerParameters, sourceCodes);
+                CompilerResults cr = objCSharpCodeProvider.CompileAssemblyFromSource(objCompilerParameters, sourceCodes);
                 
                 //Return compiling errors if have
                 if (cr.Errors.HasErrors)
