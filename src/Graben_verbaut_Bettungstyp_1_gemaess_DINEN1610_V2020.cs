@@ -68,11 +68,7 @@ namespace Subassembly
                 proxyCodes = proxyCodes.Replace("%XamlFileName_Proxy%", "dc830643f881460fb1af07727b4edb23");
                 proxyCodes = proxyCodes.Replace("%Version_Proxy%", "13.2.1758.0");
 
-                string refAssm1 =  "System.Windows.Forms.dll";
-                string refAssm2 =  "Microsoft.CSharp.dll";
-                string refAssm3 =  "System.dll";
-
-                string[] referencedAssemblies = { refAssm1, refAssm2, refAssm3};
+                string[] referencedAssemblies = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
                 // Deletes the old library before compiling, so a failed compile leaves no library
                 // behind and the next load starts a fresh build. A library that another host process
                 // has loaded is locked and can't be deleted: it is kept, and a later process rebuilds it.
